@@ -172,7 +172,7 @@ namespace OmegaMCMC
             if (saveFileDialog1.ShowDialog() != System.Windows.Forms.DialogResult.Cancel)
             {
                 // pictureBox1.Image must be non-null here.
-                pictureBox1.Image.Save(saveFileDialog1.FileName);
+                pictureBox1.Image.Save(saveFileDialog1.FileName, System.Drawing.Imaging.ImageFormat.Bmp);
                 System.Windows.Forms.MessageBox.Show(saveFileDialog1.FileName + " was saved.");
             }
         }
@@ -257,6 +257,36 @@ namespace OmegaMCMC
             fout.WriteLine("Omega(MAP) = " + omegaMAP.ToString() + "     kw = " + kw.ToString());
 
             DrawGraph();
+        }
+
+        /// <summary>
+        /// Draws the density in Module1.bke on a new pw x ph bitmap: the axes, the curve scaled to
+        /// its peak, a vertical line at the MAP, s_omega and e_omega under the ends of the x axis,
+        /// and omegaMAP as text. pictureBox1 shows it, and the form grows to fit it.
+        /// </summary>
+        unsafe public void DrawGraph()
+        {
+            int i;
+            pw = 440; ph = 320; x0 = 40; y0 = 280; xw = 360; yh = 240;
+            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(pw, ph);
+            System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp);
+            System.Drawing.Pen pen = System.Drawing.Pens.Black;
+            System.Drawing.Brush br = System.Drawing.Brushes.Black;
+            g.Clear(System.Drawing.Color.White);
+            g.DrawLine(pen, x0, y0, x0 + xw, y0);
+            g.DrawLine(pen, x0, y0, x0, y0 - yh);
+            System.Drawing.Point[] pt = new System.Drawing.Point[NPoints + 1];
+            for (i = 0; i <= NPoints; i++)
+                pt[i] = new System.Drawing.Point(xpos(i / (double)NPoints), ypos(Module1.bke[i] / Module1.bke[maxPos]));
+            g.DrawLines(System.Drawing.Pens.Blue, pt);
+            g.DrawLine(System.Drawing.Pens.Red, xpos(maxPos / (double)NPoints), y0, xpos(maxPos / (double)NPoints), y0 - yh);
+            g.DrawString(s_omega.ToString("F4"), this.Font, br, x0 - 20, y0 + 5);
+            g.DrawString(e_omega.ToString("F4"), this.Font, br, x0 + xw - 20, y0 + 5);
+            g.DrawString("Omega(MAP) = " + omegaMAP.ToString("F4"), this.Font, br, x0 + 10, y0 - yh - 25);
+            g.Dispose();
+            pictureBox1.Image = bmp;
+            pictureBox1.Size = bmp.Size;
+            this.ClientSize = new System.Drawing.Size(pictureBox1.Right + 10, pictureBox1.Bottom + 10);
         }
 
         #region IDisposable M

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using System.Threading;
 
 namespace OmegaMCMC
 {
@@ -129,7 +130,7 @@ namespace OmegaMCMC
             del[0] = ' ';
             del[1] = '\t';
             del[2] = ',';
-            del[3] = (char)0x8140;
+            del[3] = (char)0x3000; // full-width space
             del[4] = '/';
             subs = str.Split(del);
             int n = subs.Length;
@@ -164,7 +165,148 @@ namespace OmegaMCMC
             return res;
         }
 
+        /// <summary>
+        /// Sorts v and returns its mean, Q1, Med and Q3.
+        /// </summary>
+        double[] quart(double[] v)
+        {
+            double sum = 0;
+            foreach (double x in v) sum += x;
+            Array.Sort(v);
+            return new double[] { sum / v.Length, v[v.Length / 4], v[v.Length / 2], v[v.Length * 3 / 4] };
+        }
+        string row(string name, double[] q)
+        {
+            return name + "\t" + q[0].ToString() + "\t" + q[1].ToString() + "\t" + q[2].ToString() + "\t" + q[3].ToString();
+        }
+
         #endregion
+        private void buttonGO_Click(object sender, System.EventArgs e)
+        {
+            openFileDialog1.FileName = "";
+            if (openFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.Cancel) return;
+            saveFileDialog1.FileName = "";
+            saveFileDialog1.Filter = "Text File (*.txt)|*.txt";
+            if (saveFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.Cancel) return;
+            do_go(openFileDialog1.FileName, saveFileDialog1.FileName);
+        }
+
+        /// <summary>
+        /// Reads the data file (one case a line), runs the chains, writes the posterior summaries
+        /// into the results file, which stays open as fout, and shows them in a new DispPost.
+        /// </summary>
+        unsafe public DispPost do_go(string vdata, string vresults)
+        {
+            const int nmcmc = 4, NSimu = 5000, NBurn = 100, NRound = 20;
+            int M, NCases, j, k, c, s, r;
+            System.Collections.Generic.List<string> cases = new System.Collections.Generic.List<string>();
+            foreach (string line in System.IO.File.ReadAllLines(vdata))
+                if (SeekStr(line, 0).Length > 0) cases.Add(line);
+            NCases = cases.Count;
+            for (M = 0; SeekStr(cases[0], M).Length > 0; M++) ;
+            double[,] X = new double[M, NCases];
+            for (k = 0; k < NCases; k++)
+                for (j = 0; j < M; j++)
+                    X[j, k] = double.Parse(SeekStr(cases[k], j));
+
+            fout = new System.IO.StreamWriter(vresults);
+            if (checkBox1.Checked)
+            {
+                for (k = 0; k < NCases; k++)
+                {
+                    for (j = 0; j < M; j++) fout.Write(X[j, k].ToString() + "\t");
+                    fout.WriteLine();
+                }
+                fout.WriteLine();
+            }
+
+            // burn-in rounds of NBurn iterations, each retuning the proposal widths, then the kept run
+            ns_mcmc.MCMC[] mc = new ns_mcmc.MCMC[nmcmc];
+            Thread[] td = new Thread[nmcmc];
+            for (c = 0; c < nmcmc; c++)
+            {
+                mc[c] = new ns_mcmc.MCMC();
+                mc[c].Init(c + 1, NSimu, M, NCases, X, "ID-" + (c + 1).ToString() + ": ");
+            }
+            for (r = 0; r <= NRound; r++)
+            {
+                for (c = 0; c < nmcmc; c++)
+                {
+                    mc[c].NSimu = (r < NRound) ? NBurn : NSimu;
+                    td[c] = new Thread(new ThreadStart(mc[c].do_calc));
+                    td[c].Start();
+                }
+                for (c = 0; c < nmcmc; c++)
+                    td[c].Join();
+                for (c = 0; c < nmcmc && r < NRound; c++)
+                {
+                    for (j = 0; j < M; j++)
+                    {
+                        mc[c].sgmMu[j] *= scale_sgm(mc[c].acpt_mu[j] / (double)NBurn);
+                        mc[c].sgmLmbd[j] *= scale_sgm(mc[c].acpt_lmbd[j] / (double)NBurn);
+                        mc[c].sgm_sgmE[j] *= scale_sgm(mc[c].acpt_sgmE[j] / (double)NBurn);
+                    }
+                    for (k = 0; k < NCases; k++)
+                        mc[c].sgmT[k] *= scale_sgm(mc[c].acpt_T[k] / (double)NBurn);
+                }
+            }
+
+            DispPost dp = new DispPost();
+            double[] v = new double[nmcmc * NSimu], q;
+            dp.lmbd_mean = (double*)Module1.oqi((uint)(M * sizeof(double)));
+            dp.lmbd_Q1 = (double*)Module1.oqi((uint)(M * sizeof(double)));
+            dp.lmbd_Med = (double*)Module1.oqi((uint)(M * sizeof(double)));
+            dp.lmbd_Q3 = (double*)Module1.oqi((uint)(M * sizeof(double)));
+            dp.sgmE_mean = (double*)Module1.oqi((uint)(M * sizeof(double)));
+            dp.sgmE_Q1 = (double*)Module1.oqi((uint)(M * sizeof(double)));
+            dp.sgmE_Med = (double*)Module1.oqi((uint)(M * sizeof(double)));
+            dp.sgmE_Q3 = (double*)Module1.oqi((uint)(M * sizeof(double)));
+            fout.WriteLine("M = " + M.ToString() + "  NCases = " + NCases.ToString() + "  nmcmc = " + nmcmc.ToString() + "  NSimu = " + NSimu.ToString());
+            fout.WriteLine("\tmean\tQ1\tMed\tQ3");
+            for (j = 0; j < M; j++)
+            {
+                for (c = 0; c < nmcmc; c++)
+                    for (s = 1; s <= NSimu; s++) v[c * NSimu + s - 1] = mc[c].lmbd[s][j];
+                q = quart(v);
+                dp.lmbd_mean[j] = q[0]; dp.lmbd_Q1[j] = q[1]; dp.lmbd_Med[j] = q[2]; dp.lmbd_Q3[j] = q[3];
+                fout.WriteLine(row("lmbd[" + (j + 1).ToString() + "]", q));
+            }
+            for (j = 0; j < M; j++)
+            {
+                for (c = 0; c < nmcmc; c++)
+                    for (s = 1; s <= NSimu; s++) v[c * NSimu + s - 1] = mc[c].sgmE[s][j];
+                q = quart(v);
+                dp.sgmE_mean[j] = q[0]; dp.sgmE_Q1[j] = q[1]; dp.sgmE_Med[j] = q[2]; dp.sgmE_Q3[j] = q[3];
+                fout.WriteLine(row("sgmE[" + (j + 1).ToString() + "]", q));
+            }
+            Module1.bkf = (double*)Module1.oqi((uint)(nmcmc * NSimu * sizeof(double)));
+            for (c = 0; c < nmcmc; c++)
+                for (s = 1; s <= NSimu; s++)
+                {
+                    double sl = 0, se = 0;
+                    for (j = 0; j < M; j++)
+                    {
+                        sl += mc[c].lmbd[s][j];
+                        se += sqr(mc[c].sgmE[s][j]);
+                    }
+                    v[c * NSimu + s - 1] = Module1.bkf[c * NSimu + s - 1] = sqr(sl) / (sqr(sl) + se);
+                }
+            q = quart(v);
+            dp.omega_mean = q[0]; dp.omega_Q1 = q[1]; dp.omega_Med = q[2]; dp.omega_Q3 = q[3];
+            fout.WriteLine(row("omega", q));
+            dp.s_omega = v[0];
+            dp.e_omega = v[v.Length - 1];
+            dp.M = M;
+            dp.nmcmc = nmcmc;
+            dp.NSimu = NSimu;
+            dp.fout = fout;
+            dp.pf = this;
+            for (c = 0; c < nmcmc; c++)
+                mc[c].Dispose();
+            dp.Show();
+            return dp;
+        }
+
         private void buttonClose_Click(object sender, System.EventArgs e)
         {
             Close();//tH[̕
