@@ -33,7 +33,9 @@ public class GoTests
     {
         string results = Path.GetTempFileName();
         dp = f.do_go(data, results);
-        ((StreamWriter)Field(f, "fout")).Close();
+        Assert.Same(f, dp.pf);
+        Assert.Same(Field(f, "fout"), dp.fout);
+        dp.fout.Close();
         dp.Dispose();
         f.Dispose();
         return File.ReadAllLines(results);
