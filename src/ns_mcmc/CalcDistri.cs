@@ -18,6 +18,8 @@ namespace ns_mcmc
         {
             if (samples != null)
                 Module1.oqh((void*)samples);
+            if (distri != null)
+                Module1.oqh((void*)distri);
         }
 
         ~CalcDistri()

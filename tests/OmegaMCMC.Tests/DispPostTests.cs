@@ -124,5 +124,15 @@ public class DispPostTests
         Assert.Equal(1.0, sum, 3);
         Assert.Equal(500, max);
         cd.Dispose();
+
+        // Dispose frees distri too: twenty 80 MB grids must not stay mapped.
+        long before = System.Diagnostics.Process.GetCurrentProcess().VirtualMemorySize64;
+        for (int k = 0; k < 20; k++)
+        {
+            cd = new ns_mcmc.CalcDistri();
+            cd.Init(10000000, 0, 0, 0.0, 1.0, 0.04, p, 5, "");
+            cd.Dispose();
+        }
+        Assert.True(System.Diagnostics.Process.GetCurrentProcess().VirtualMemorySize64 - before < 400000000);
     }
 }
