@@ -189,7 +189,6 @@ namespace OmegaMCMC
            
             NPoints = 2000;//2000
 
-            ThreadStart tsd0;
             Thread td0, td1, td2, td3;
 
             // Bandwidth is the omega interquartile range times kw over 20, so IQR 0.1 with kw 1
@@ -205,14 +204,10 @@ namespace OmegaMCMC
             fd3.Init(NPoints, NPoints * 3 / 4, NPoints, s_omega, e_omega, (omega_Q3 - omega_Q1) * kw / 20.0,
                 Module1.bkf, NSimu * nmcmc, "ID-4: ");
 
-            tsd0 = new ThreadStart(fd0.do_calc);
-            ThreadStart tsd1 = new ThreadStart(fd1.do_calc);
-            ThreadStart tsd2 = new ThreadStart(fd2.do_calc);
-            ThreadStart tsd3 = new ThreadStart(fd3.do_calc);
-            td0 = new Thread(tsd0);
-            td1 = new Thread(tsd1);
-            td2 = new Thread(tsd2);
-            td3 = new Thread(tsd3);
+            td0 = new Thread(new ThreadStart(fd0.do_calc));
+            td1 = new Thread(new ThreadStart(fd1.do_calc));
+            td2 = new Thread(new ThreadStart(fd2.do_calc));
+            td3 = new Thread(new ThreadStart(fd3.do_calc));
             td0.Start();
             td1.Start();
             td2.Start();
@@ -248,10 +243,8 @@ namespace OmegaMCMC
                     maxVal = Module1.bke[i];
                 }
             }
-            double sx;
-            sx = s_omega;
             // Converts the grid index back to omega: s 0.6, e 1.0 and maxPos 1500 give 0.9.
-            omegaMAP = (e_omega - sx) * maxPos / NPoints + sx;
+            omegaMAP = (e_omega - s_omega) * maxPos / NPoints + s_omega;
             // fout must already be open here.
             fout.WriteLine();
             fout.WriteLine("Omega(MAP) = " + omegaMAP.ToString() + "     kw = " + kw.ToString());

@@ -97,10 +97,9 @@ namespace ns_mcmc
                     int im = n2 - n1;
                     f.ShowMessage(msg + ": " + i.ToString() + "/" + im.ToString());
                 }
-                double sx = s_x;
                 // Grid point i maps to s_x + i·(e_x − s_x)/n. With s_x 0, e_x 1 and n 2000, i =
                 // 500 is 0.25.
-                distri[i] = k_ave((i * (e_x - sx) / n) + sx);
+                distri[i] = k_ave((i * (e_x - s_x) / n) + s_x);
 
             }
             f.Close();
