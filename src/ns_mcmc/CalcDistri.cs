@@ -17,9 +17,9 @@ namespace ns_mcmc
         unsafe public void clearMe()
         {
             if (samples != null)
-                Module1.oqh((void*)samples);
+                Module1.oqh(samples);
             if (distri != null)
-                Module1.oqh((void*)distri);
+                Module1.oqh(distri);
         }
 
         ~CalcDistri()
