@@ -192,10 +192,9 @@ namespace OmegaMCMC
             Thread td0, td1, td2, td3;
 
             // Bandwidth is the omega interquartile range times kw over 20, so IQR 0.1 with kw 1
-            // gives 0.005. The literals 2000 and 500 equal NPoints and NPoints/4 only while
-            // NPoints is 2000. The four ranges are [0,500], [500,1000], [1000,1500] and
-            // [1500,2000].
-            fd0.Init(2000, 0, 500, s_omega, e_omega, (omega_Q3 - omega_Q1) * kw / 20.0, Module1.bkf,
+            // gives 0.005. With NPoints 2000, the four ranges are [0,500], [500,1000],
+            // [1000,1500] and [1500,2000].
+            fd0.Init(NPoints, 0, NPoints / 4, s_omega, e_omega, (omega_Q3 - omega_Q1) * kw / 20.0, Module1.bkf,
                         NSimu * nmcmc, "ID-1: ");
             fd1.Init(NPoints, NPoints / 4, NPoints / 2, s_omega, e_omega, (omega_Q3 - omega_Q1) * kw / 20.0,
                 Module1.bkf, NSimu * nmcmc, "ID-2: ");
