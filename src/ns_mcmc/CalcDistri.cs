@@ -92,7 +92,7 @@ namespace ns_mcmc
             f.ShowMessage(msg + "I'm calculating...");
             for (i = n1; i <= n2; i++)
             {
-                if (i - (i / 1000) * 1000 == 0)
+                if (i % 1000 == 0)
                 {
                     int im = n2 - n1;
                     f.ShowMessage(msg + ": " + i.ToString() + "/" + im.ToString());
